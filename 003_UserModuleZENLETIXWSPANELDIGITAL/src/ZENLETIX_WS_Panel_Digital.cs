@@ -5,8 +5,6 @@ using Crestron.Logos.SplusLibrary;
 using Crestron.SimplSharp;
 using ZENLETIX.WebSocketServerLIB.Components;
 using ZENLETIX.WebSocketServerLIB.EventArguments;
-using ZENLETIX.WebSocketServerLIB.Transport;
-using ZENLETIX.WebSocketServerLIB.Threading;
 
 namespace UserModule_ZENLETIX_WS_PANEL_DIGITAL
 {

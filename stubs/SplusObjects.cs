@@ -70,19 +70,18 @@ namespace Crestron.Logos.SplusObjects
     }
 
     /// <summary>
-    /// A module's signal or parameter: its number, its 1-based slot counted from the array's base
-    /// number, and the module that owns it.
+    /// A module's signal or parameter, the module that owns it and, in an array, its array and
+    /// 1-based slot.
     /// </summary>
     public abstract class Signal
     {
         internal SplusObject Owner;
-        internal ushort Slot;
         internal object Array;
+        internal ushort Slot;
 
-        protected Signal(uint Number, uint Base, SplusObject Owner)
+        protected Signal(SplusObject Owner)
         {
             this.Owner = Owner;
-            Slot = (ushort)(Number - Base + 1);
         }
     }
 
@@ -91,8 +90,8 @@ namespace Crestron.Logos.SplusObjects
         public List<InputChangeHandlerWrapper> OnDigitalPush = new List<InputChangeHandlerWrapper>();
         public List<InputChangeHandlerWrapper> OnDigitalRelease = new List<InputChangeHandlerWrapper>();
 
-        public DigitalInput(uint Number, SplusObject Owner) : base(Number, Number, Owner) { }
-        public DigitalInput(uint Number, uint Base, SplusObject Owner) : base(Number, Base, Owner) { }
+        public DigitalInput(uint Number, SplusObject Owner) : base(Owner) { }
+        public DigitalInput(uint Number, uint Base, SplusObject Owner) : base(Owner) { }
 
         public ushort Value { get; private set; }
 
@@ -109,7 +108,7 @@ namespace Crestron.Logos.SplusObjects
     {
         public List<InputChangeHandlerWrapper> OnAnalogChange = new List<InputChangeHandlerWrapper>();
 
-        public AnalogInput(uint Number, uint Base, SplusObject Owner) : base(Number, Base, Owner) { }
+        public AnalogInput(uint Number, uint Base, SplusObject Owner) : base(Owner) { }
 
         public ushort UshortValue { get; private set; }
 
@@ -126,7 +125,7 @@ namespace Crestron.Logos.SplusObjects
         private string text = string.Empty;
         public List<InputChangeHandlerWrapper> OnSerialChange = new List<InputChangeHandlerWrapper>();
 
-        public StringInput(uint Number, uint Base, int MaxLength, SplusObject Owner) : base(Number, Base, Owner) { }
+        public StringInput(uint Number, uint Base, int MaxLength, SplusObject Owner) : base(Owner) { }
 
         public override string ToString()
         {
@@ -145,7 +144,7 @@ namespace Crestron.Logos.SplusObjects
     {
         private ushort value;
 
-        public DigitalOutput(uint Number, SplusObject Owner) : base(Number, Number, Owner) { }
+        public DigitalOutput(uint Number, SplusObject Owner) : base(Owner) { }
 
         public ushort Value
         {
@@ -158,7 +157,7 @@ namespace Crestron.Logos.SplusObjects
     {
         private ushort value;
 
-        public AnalogOutput(uint Number, SplusObject Owner) : base(Number, Number, Owner) { }
+        public AnalogOutput(uint Number, SplusObject Owner) : base(Owner) { }
 
         public ushort Value
         {
@@ -171,7 +170,7 @@ namespace Crestron.Logos.SplusObjects
     {
         internal string Text = string.Empty;
 
-        public StringOutput(uint Number, SplusObject Owner) : base(Number, Number, Owner) { }
+        public StringOutput(uint Number, SplusObject Owner) : base(Owner) { }
 
         public void UpdateValue(string Value)
         {
@@ -181,7 +180,7 @@ namespace Crestron.Logos.SplusObjects
 
     public class UShortParameter : Signal
     {
-        public UShortParameter(uint Number, SplusObject Owner) : base(Number, Number, Owner) { }
+        public UShortParameter(uint Number, SplusObject Owner) : base(Owner) { }
 
         public ushort Value { get; internal set; }
     }
@@ -190,7 +189,7 @@ namespace Crestron.Logos.SplusObjects
     {
         internal string Text = string.Empty;
 
-        public StringParameter(uint Number, SplusObject Owner) : base(Number, Number, Owner) { }
+        public StringParameter(uint Number, SplusObject Owner) : base(Owner) { }
 
         public override string ToString()
         {
@@ -213,7 +212,7 @@ namespace Crestron.Logos.SplusObjects
         public T this[uint Index]
         {
             get { return Index < slots.Length ? slots[Index] : null; }
-            set { slots[Index] = value; value.Array = this; }
+            set { slots[Index] = value; value.Array = this; value.Slot = (ushort)Index; }
         }
 
         public T this[ushort Index]

@@ -40,6 +40,8 @@ namespace ZENLETIX.WebSocketServerLIB.JsonConverters
                 catch (Exception ex)
                 {
                     CrestronConsole.PrintLine("WebSocketResponseConverter.Exception: {0}", ex.Message);
+                    // Dropped, so filling in the plain MessageBase below does not fail on it.
+                    jObject.Remove("Type");
                 }
             }
             // Unknown and any unmatched value also end here.

@@ -59,9 +59,14 @@ namespace Tests
             return frame.ToArray();
         }
 
+        byte[] SerialJson(string value)
+        {
+            return Encoding.UTF8.GetBytes("{\"Type\":\"Serial\",\"Id\":\"" + panelId + "\",\"Index\":1,\"Value\":\"" + value + "\"}");
+        }
+
         byte[] SerialFrame(string value)
         {
-            return Frame(0x82, Encoding.UTF8.GetBytes("{\"Type\":\"Serial\",\"Id\":\"" + panelId + "\",\"Index\":1,\"Value\":\"" + value + "\"}"));
+            return Frame(0x82, SerialJson(value));
         }
 
         string Handshake(string key)
@@ -135,11 +140,10 @@ namespace Tests
         {
             Handshake(RFC_KEY);
             stream.Write(Frame(0x82, Encoding.UTF8.GetBytes("{\"Type\":\"Registration\",\"Id\":\"" + panelId + "\"}")));
-            string value = new string('x', payloadLength - SerialFrame("").Length + 6);
-            byte[] frame = SerialFrame(value);
-            Assert.Equal(payloadLength, frame.Length - (payloadLength > 65535 ? 14 : (payloadLength > 125 ? 8 : 6)));
+            string value = new string('x', payloadLength - SerialJson("").Length);
+            Assert.Equal(payloadLength, SerialJson(value).Length);
 
-            stream.Write(frame);
+            stream.Write(SerialFrame(value));
             WaitFor(() => received.Count == 1);
             Assert.Equal(value, received.Single());
 

@@ -30,8 +30,10 @@ namespace Crestron.SimplSharp.CrestronSockets
     public delegate void SecureTCPServerSocketStatusChangeEventHandler(SecureTCPServer myTCPServer, uint clientIndex, SocketStatus serverSocketStatus);
 
     /// <summary>
-    /// Clients get indexes from 1 up to the maximum; a connect callback with index 0 means no client
-    /// was accepted. The status change fires on each connect and on each disconnect, whoever ended it.
+    /// Clients get the lowest free index from 1; a connect callback with index 0 means no client
+    /// was accepted. A dropped client's index stays reserved until its last receive callback has
+    /// returned, so what that callback still does to the index never reaches a new client. The
+    /// status change fires on each connect and on each disconnect, whoever ended it.
     /// </summary>
     public abstract class SocketServer<TServer> where TServer : SocketServer<TServer>
     {
@@ -40,10 +42,12 @@ namespace Crestron.SimplSharp.CrestronSockets
             public Socket Socket;
             public Stream Stream;
             public byte[] Buffer;
+            public int Receiving;
         }
 
         private readonly object sync = new object();
         private readonly Dictionary<uint, Client> clients = new Dictionary<uint, Client>();
+        private readonly HashSet<uint> reserved = new HashSet<uint>();
         private readonly IPAddress address;
         private readonly int port;
         private readonly int bufferSize;
@@ -141,7 +145,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 {
                     if (listener == current)
                     {
-                        for (uint i = 1; index == 0; i++) if (!clients.ContainsKey(i)) index = i;
+                        for (uint i = 1; index == 0; i++) if (!clients.ContainsKey(i) && !reserved.Contains(i)) index = i;
                         clients.Add(index, client);
                         if (clients.Count >= maxConnections) StopListening();
                     }
@@ -164,8 +168,13 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// </summary>
         public void ReceiveDataAsync(uint clientIndex, Action<TServer, uint, int> callback)
         {
-            Client client = Find(clientIndex);
-            if (client != null) Receive(client, clientIndex, callback);
+            Client client;
+            lock (sync)
+            {
+                if (!clients.TryGetValue(clientIndex, out client)) return;
+                client.Receiving++;
+            }
+            Receive(client, clientIndex, callback);
         }
 
         private async void Receive(Client client, uint clientIndex, Action<TServer, uint, int> callback)
@@ -180,7 +189,14 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
             }
             if (count <= 0) Drop(clientIndex, client);
-            callback((TServer)this, clientIndex, count);
+            try
+            {
+                callback((TServer)this, clientIndex, count);
+            }
+            finally
+            {
+                lock (sync) if (--client.Receiving == 0) reserved.Remove(clientIndex);
+            }
         }
 
         public void SendDataAsync(uint clientIndex, byte[] data, int length, Action<TServer, uint, int> callback)
@@ -239,6 +255,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 Client current;
                 if (!clients.TryGetValue(clientIndex, out current) || current != client) return;
                 clients.Remove(clientIndex);
+                if (client.Receiving > 0) reserved.Add(clientIndex);
             }
             client.Stream.Dispose();
             RaiseStatusChange(clientIndex, SocketStatus.SOCKET_STATUS_NO_CONNECT);

@@ -95,6 +95,33 @@ namespace Tests
             Host.Push(server, Host.STOP);
         }
 
+        /// <summary>
+        /// A reloaded page: the old panel sends its Close frame as the new one connects. The window
+        /// is narrow, so this runs 100 times, with enough pool threads for the new panel's accept to
+        /// run beside the old panel's receive callback.
+        /// </summary>
+        [Fact]
+        public async Task PanelReconnectingRightAfterClosingGetsItsFeedback()
+        {
+            ThreadPool.SetMinThreads(16, 16);
+            ushort port = FreePort();
+            UserModuleClass_JALDAZA server = Running(port);
+            Digital("J3").SetDigitalInput(1, 1);
+
+            PanelClient panel = await Register(port, "J3");
+            for (int round = 0; ; round++)
+            {
+                Assert.Equal(new[] { "Digital 2 True" }, Lines(await panel.Receive()));
+                if (round == 100) break;
+                using PanelClient closed = panel;
+                Task close = panel.Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                panel = await Register(port, "J3");
+                await close;
+            }
+            panel.Dispose();
+            Host.Push(server, Host.STOP);
+        }
+
         [Fact]
         public async Task SecureClientGetsItsPanelsFeedback()
         {

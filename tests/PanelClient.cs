@@ -46,7 +46,8 @@ namespace Tests
         {
             PanelClient client = new PanelClient();
             client.Socket.Options.RemoteCertificateValidationCallback = delegate { return true; };
-            await client.Socket.ConnectAsync(new Uri((secure ? "wss" : "ws") + "://127.0.0.1:" + port + "/"), CancellationToken.None);
+            using (CancellationTokenSource timeout = new CancellationTokenSource(5000))
+                await client.Socket.ConnectAsync(new Uri((secure ? "wss" : "ws") + "://127.0.0.1:" + port + "/"), timeout.Token);
             return client;
         }
 

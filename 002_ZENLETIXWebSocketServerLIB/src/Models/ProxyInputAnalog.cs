@@ -42,10 +42,10 @@ namespace ZENLETIX.WebSocketServerLIB.Models
 
 		public Dictionary<ushort, ushort> GetSignals()
 		{
-			// Takes the first entry only; with no entries entry.Value is null.
+			// Takes the first entry only; with no entries there is nothing to return.
 			var entry = this.FirstOrDefault();
 
-			if (entry.Value.ContainsKey("Input"))
+			if (entry.Value != null && entry.Value.ContainsKey("Input"))
 			{
 				var direction = entry.Value["Input"];
 

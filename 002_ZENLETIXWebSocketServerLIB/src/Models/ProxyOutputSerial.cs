@@ -40,10 +40,10 @@ namespace ZENLETIX.WebSocketServerLIB.Models
 		public Dictionary<ushort, string> GetSignals()
 		{
 			// Reads the first entry instead of Name, so an instance built with the parameterless
-			// constructor has no entry and entry.Value is null here.
+			// constructor has no entry and returns null.
 			var entry = this.FirstOrDefault();
 
-			if (entry.Value.ContainsKey("Output"))
+			if (entry.Value != null && entry.Value.ContainsKey("Output"))
 			{
 				var direction = entry.Value["Output"];
 

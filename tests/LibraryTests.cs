@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Xunit;
@@ -152,6 +153,36 @@ namespace Tests
             CheckStore<short>(outputSigned.UpdateSignal, outputSigned.GetSignals, -1, 2, -3);
             ProxyOutputSerial outputSerial = new ProxyOutputSerial("P", 1);
             CheckStore(outputSerial.UpdateSignal, outputSerial.GetSignals, "a", "b", "c");
+
+            Assert.Null(new ProxyInputDigital().GetSignals());
+            Assert.Null(new ProxyInputSerial().GetSignals());
+            Assert.Null(JsonConvert.DeserializeObject<ProxyOutputAnalog>("{}").GetSignals());
+            Assert.Null(new ProxyOutputSerial().GetSignals());
+        }
+
+        /// <summary>
+        /// Feedback going out on one thread while clients register and leave on two others.
+        /// </summary>
+        [Fact]
+        public void FeedbackWhileClientsRegisterAndLeave()
+        {
+            Server sockets = new WebSocketServer(server, FreePort(), 10);
+            List<Exception> errors = new List<Exception>();
+            DateTime end = DateTime.Now.AddSeconds(1);
+            Func<Action<uint>, Thread> loop = step => new Thread(() =>
+            {
+                try { for (uint i = 0; DateTime.Now < end; i++) step(i); }
+                catch (Exception e) { lock (errors) errors.Add(e); }
+            });
+            Thread[] threads =
+            {
+                loop(i => ((IWebSocketServer)sockets).UpdateDigital("R5", 1, true)),
+                loop(i => { sockets.ParsedMessage(1 + i % 20, "{\"Type\":\"Registration\",\"Id\":\"R5\"}"); sockets.DropConnection(1 + i % 20); }),
+                loop(i => { sockets.ParsedMessage(21 + i % 20, "{\"Type\":\"Registration\",\"Id\":\"R5\"}"); sockets.DropConnection(21 + i % 20); }),
+            };
+            foreach (Thread thread in threads) thread.Start();
+            foreach (Thread thread in threads) Assert.True(thread.Join(5000), "hung");
+            Assert.Empty(errors);
         }
 
         [Fact]

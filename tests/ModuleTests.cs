@@ -152,10 +152,14 @@ namespace Tests
             PanelClient other = await Register(port, "J4B");
             Assert.Equal(new[] { "Digital 1 True" }, Lines(await other.Receive()));
             PanelClient unregistered = await Connect(port);
+            PanelClient nameless = await Connect(port);
+            await nameless.Send("{\"Type\":\"Registration\"}");
+            await nameless.Send("{\"Type\":\"Digital\",\"Id\":\"J4A\",\"Index\":1,\"Value\":true}");
+            WaitFor(() => digital.GetDigitalOutput(0) == 1);
 
             digital.SetDigitalInput(2, 0);
             Assert.Equal(new[] { "Digital 3 False" }, Lines(await panel.Receive()));
-            await Task.WhenAll(other.ReceiveNothing(), unregistered.ReceiveNothing());
+            await Task.WhenAll(other.ReceiveNothing(), unregistered.ReceiveNothing(), nameless.ReceiveNothing());
             Host.Push(server, Host.STOP);
         }
 

@@ -45,34 +45,38 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
         private void addParser(uint clientIndex, WebSocketParser parser)
         {
             // A duplicate index is ignored, and the parser already stored is kept.
-            if (!this.activeParsers.ContainsKey(clientIndex))
-                this.activeParsers.Add(clientIndex, parser);
+            lock (this.activeParsers)
+                if (!this.activeParsers.ContainsKey(clientIndex))
+                    this.activeParsers.Add(clientIndex, parser);
         }
 
         private void cleanUpParser(uint clientIndex)
         {
-            if (this.activeParsers.ContainsKey(clientIndex))
-            {
-                // The entry is disposed before it is removed, so no disposable is left without an
-                // owner.
-                this.activeParsers[clientIndex].Dispose();
-                this.activeParsers.Remove(clientIndex);
-            }
+            lock (this.activeParsers)
+                if (this.activeParsers.ContainsKey(clientIndex))
+                {
+                    // The entry is disposed before it is removed, so no disposable is left without an
+                    // owner.
+                    this.activeParsers[clientIndex].Dispose();
+                    this.activeParsers.Remove(clientIndex);
+                }
         }
 
         private void addSender(uint clientIndex, WebSocketSender sender)
         {
-            if (!this.activeSenders.ContainsKey(clientIndex))
-                this.activeSenders.Add(clientIndex, sender);
+            lock (this.activeSenders)
+                if (!this.activeSenders.ContainsKey(clientIndex))
+                    this.activeSenders.Add(clientIndex, sender);
         }
 
         private void cleanUpSender(uint clientIndex)
         {
-            if (this.activeSenders.ContainsKey(clientIndex))
-            {
-                this.activeSenders[clientIndex].Dispose();
-                this.activeSenders.Remove(clientIndex);
-            }
+            lock (this.activeSenders)
+                if (this.activeSenders.ContainsKey(clientIndex))
+                {
+                    this.activeSenders[clientIndex].Dispose();
+                    this.activeSenders.Remove(clientIndex);
+                }
         }
 
         #endregion
@@ -103,14 +107,18 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
 
             // Data for an index with no parser (never created, or already destroyed) is discarded
             // silently.
-            if (this.activeParsers.ContainsKey(clientIndex))
-                this.activeParsers[clientIndex].Parse(buffer, length);
+            WebSocketParser parser;
+            lock (this.activeParsers) this.activeParsers.TryGetValue(clientIndex, out parser);
+            if (parser != null)
+                parser.Parse(buffer, length);
         }
 
         protected void ProcessSender(uint clientIndex)
         {
-            if (this.activeSenders.ContainsKey(clientIndex))
-                this.activeSenders[clientIndex].ProcessPendingMessages();
+            WebSocketSender sender;
+            lock (this.activeSenders) this.activeSenders.TryGetValue(clientIndex, out sender);
+            if (sender != null)
+                sender.ProcessPendingMessages();
         }
 
         /// <summary>
@@ -118,7 +126,7 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
         /// </summary>
         protected bool HasCient(uint clientIndex)
         {
-            return this.activeParsers.ContainsKey(clientIndex);
+            lock (this.activeParsers) return this.activeParsers.ContainsKey(clientIndex);
         }
 
         #endregion
@@ -139,9 +147,10 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
         {
             DigitalMessage message = new DigitalMessage() { Id = PanelId, Index = Index, Value = Value };
             // Every sender registered under the same panel id receives the update, so several
-            // browsers showing one panel stay in step. The ToList snapshot keeps the loop from
-            // enumerating the live dictionary.
-            List<WebSocketSender> clients = this.activeSenders.Values.ToList().FindAll(s => s.PanelId.Equals(PanelId));
+            // browsers showing one panel stay in step. The ToList snapshot, taken under the lock,
+            // keeps the loop from enumerating the live dictionary.
+            List<WebSocketSender> clients;
+            lock (this.activeSenders) clients = this.activeSenders.Values.ToList().FindAll(s => s.PanelId != null && s.PanelId.Equals(PanelId));
             foreach (WebSocketSender client in clients)
                 client.AddToPendingMessages(message);
         }
@@ -149,7 +158,8 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
         void IWebSocketServer.UpdateAnalog(string PanelId, uint Index, ushort Value)
         {
             AnalogMessage message = new AnalogMessage() { Id = PanelId, Index = Index, Value = Value };
-            List<WebSocketSender> clients = this.activeSenders.Values.ToList().FindAll(s => s.PanelId.Equals(PanelId));
+            List<WebSocketSender> clients;
+            lock (this.activeSenders) clients = this.activeSenders.Values.ToList().FindAll(s => s.PanelId != null && s.PanelId.Equals(PanelId));
             foreach (WebSocketSender client in clients)
                 client.AddToPendingMessages(message);
         }
@@ -157,7 +167,8 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
         void IWebSocketServer.UpdateSignedAnalog(string PanelId, uint Index, short Value)
         {
             SignedAnalogMessage message = new SignedAnalogMessage() { Id = PanelId, Index = Index, Value = Value };
-            List<WebSocketSender> clients = this.activeSenders.Values.ToList().FindAll(s => s.PanelId.Equals(PanelId));
+            List<WebSocketSender> clients;
+            lock (this.activeSenders) clients = this.activeSenders.Values.ToList().FindAll(s => s.PanelId != null && s.PanelId.Equals(PanelId));
             foreach (WebSocketSender client in clients)
                 client.AddToPendingMessages(message);
         }
@@ -165,7 +176,8 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
         void IWebSocketServer.UpdateSerial(string PanelId, uint Index, string Value)
         {
             SerialMessage message = new SerialMessage() { Id = PanelId, Index = Index, Value = Value };
-            List<WebSocketSender> clients = this.activeSenders.Values.ToList().FindAll(s => s.PanelId.Equals(PanelId));
+            List<WebSocketSender> clients;
+            lock (this.activeSenders) clients = this.activeSenders.Values.ToList().FindAll(s => s.PanelId != null && s.PanelId.Equals(PanelId));
             foreach (WebSocketSender client in clients)
                 client.AddToPendingMessages(message);
         }
@@ -175,8 +187,10 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
         /// registered client that needs the full current state.
         /// </summary>
         void IWebSocketServer.UpdateAll(uint clientIndex, List<MessageBase> messages) {
-            if (this.activeSenders.ContainsKey(clientIndex))
-                this.activeSenders[clientIndex].AddToPendingMessages(messages);
+            WebSocketSender sender;
+            lock (this.activeSenders) this.activeSenders.TryGetValue(clientIndex, out sender);
+            if (sender != null)
+                sender.AddToPendingMessages(messages);
         }
 
         #endregion

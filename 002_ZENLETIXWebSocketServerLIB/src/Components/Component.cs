@@ -64,7 +64,16 @@ namespace ZENLETIX.WebSocketServerLIB.Components
             this.ObjectId = ObjectId;
             // Any nonzero value turns on Remote.
             this.Remote = (Remote > 0);
-            FeedbackSignalState = MigrateSignals(ObjectId);
+            try
+            {
+                // Under SetFeedback's lock, so a value set meanwhile is not left in the old state.
+                theLock.Enter();
+                FeedbackSignalState = MigrateSignals(ObjectId);
+            }
+            finally
+            {
+                theLock.Leave();
+            }
             Registrar.Register(this);
         }
 

@@ -90,8 +90,8 @@ namespace ZENLETIX.WebSocketServerLIB.Servers
 		public override void Stop()
 		{
 			doShutdown = true;
-			// Disconnects clients, but listening is not stopped here; doShutdown only stops the
-			// reconnect path.
+			// DisconnectAll also stops listening; doShutdown keeps the disconnects it causes from
+			// queuing a new accept.
 			webSocket.DisconnectAll();
 			listener.OnServerRunningStateChange();
 		}

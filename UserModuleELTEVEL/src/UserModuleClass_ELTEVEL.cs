@@ -44,10 +44,10 @@ namespace UserModule_ELTEVEL
                 __context__.SourceCodeLine = 100;
                 // The payload index is used unchanged as a TEXT_IN slot, so it has to be a 1-based
                 // channel number; any other value is not range-checked here.
-                if (Functions.TestForTrue(IsSignalDefined(TEXT_IN[(int)ARGS.Index])))
+                if (Functions.TestForTrue(IsSignalDefined(TEXT_IN[ARGS.Index])))
                 {
                     __context__.SourceCodeLine = 101;
-                    TEXT_IN[(int)ARGS.Index].UpdateValue(ARGS.Payload);
+                    TEXT_IN[ARGS.Index].UpdateValue(ARGS.Payload);
                 }
             }
             finally
@@ -77,7 +77,7 @@ namespace UserModule_ELTEVEL
                     index = Functions.GetLastModifiedArrayIndex(__SignalEventArgs__);
 
                     __context__.SourceCodeLine = 114;
-                    COMPONENT.SetFeedback(index, TEXT_OUT[(int)index].ToString());
+                    COMPONENT.SetFeedback(index, TEXT_OUT[index].ToString());
                 }
                 catch (Exception e) { ObjectCatchHandler(e); }
             }
@@ -116,7 +116,7 @@ namespace UserModule_ELTEVEL
                     __context__.SourceCodeLine = 128;
                     // The panel identifier and the remote setting come from module parameters; the
                     // middle argument is always zero.
-                    COMPONENT.Configure(PANEL_ID.ToString(), (ushort)0, REMOTE.Value);
+                    COMPONENT.Configure(PANEL_ID.ToString(), 0, REMOTE.Value);
                 }
                 catch (Exception e) { ObjectCatchHandler(e); }
             }

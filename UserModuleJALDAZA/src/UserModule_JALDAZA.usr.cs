@@ -39,15 +39,12 @@ namespace UserModule_JALDAZA
         /// </summary>
         public void ONSERVERISRUNNINGCHANGE( object __sender__ , ZENLETIX.WebSocketServerLIB.EventArguments.DigitalEventArgs ARGS )
         {
-            ZENLETIX.WebSocketServerLIB.WSServer SENDER = (ZENLETIX.WebSocketServerLIB.WSServer)__sender__;
             try
             {
                 SplusExecutionContext __context__ = SplusSimplSharpDelegateThreadStartCode();
                 
                 __context__.SourceCodeLine = 106;
-                // Casts the event arguments to the ushort payload type; if the server ever raised
-                // a different argument type this cast would throw.
-                IS_RUNNING.Value = (ushort) ( ((ZENLETIX.WebSocketServerLIB.EventArguments.GenericEventArgs<ushort>)ARGS ).Payload ) ; 
+                IS_RUNNING.Value = ARGS.Payload ; 
                 
                 
             }
@@ -56,7 +53,6 @@ namespace UserModule_JALDAZA
         
     public void ONCLIENTCOUNTCHANGE( object __sender__ , ZENLETIX.WebSocketServerLIB.EventArguments.AnalogEventArgs ARGS )
         {
-            ZENLETIX.WebSocketServerLIB.WSServer SENDER = (ZENLETIX.WebSocketServerLIB.WSServer)__sender__;
             try
             {
                 SplusExecutionContext __context__ = SplusSimplSharpDelegateThreadStartCode();
@@ -64,7 +60,7 @@ namespace UserModule_JALDAZA
                 __context__.SourceCodeLine = 111;
                 // The client count from the server goes straight to the analog output, so it is
                 // limited to the ushort range of 0 to 65535.
-                CONNECTIONS.Value = (ushort) ( ((ZENLETIX.WebSocketServerLIB.EventArguments.GenericEventArgs<ushort>)ARGS ).Payload ) ; 
+                CONNECTIONS.Value = ARGS.Payload ; 
                 
                 
             }
@@ -132,7 +128,7 @@ public override object FunctionMain (  object __obj__ )
         __context__.SourceCodeLine = 137;
         // ISREADY stays 0 until Configure has run, so START and STOP pushes that arrive during
         // startup are ignored instead of reaching an unconfigured server.
-        ISREADY = (ushort) (0) ; 
+        ISREADY = 0 ; 
         __context__.SourceCodeLine = 139;
         // Parameter values are read only after this wait, so Configure below gets the values set
         // for this instance rather than defaults.
@@ -150,12 +146,12 @@ SERVER . OnClientCountChange  += new ZENLETIX.WebSocketServerLIB.EventArguments.
         __context__.SourceCodeLine = 144;
         // Each parameter is passed as a ushort; USE_SSL is passed as a number and not changed to a
         // bool here, and a port above 65535 cannot be expressed.
-        SERVER . Configure ( (ushort)( USE_SSL  .Value ) , (ushort)( IP_PORT  .Value ) , (ushort)( CONNECTION_COUNT  .Value )) ; 
+        SERVER . Configure ( USE_SSL  .Value , IP_PORT  .Value , CONNECTION_COUNT  .Value ) ; 
         __context__.SourceCodeLine = 146;
         // Set only after both handlers are attached and Configure has returned; if Configure
         // throws, the catch below runs and the module stays not ready, so START and STOP never
         // act.
-        ISREADY = (ushort) (1) ; 
+        ISREADY = 1 ; 
         __context__.SourceCodeLine = 148;
         // A push on START that came before ISREADY was set was dropped, so a START held high is
         // checked here to start the server once setup is done.

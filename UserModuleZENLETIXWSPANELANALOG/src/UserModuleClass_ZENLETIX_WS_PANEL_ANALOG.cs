@@ -20,18 +20,16 @@ namespace UserModule_ZENLETIX_WS_PANEL_ANALOG
         
         public void ONSIGNALCHANGE (object __sender__, ZENLETIX.WebSocketServerLIB.EventArguments.AnalogEventArgs ARGS) 
             { 
-            ZENLETIX.WebSocketServerLIB.Components.AnalogComponent __component__ = (ZENLETIX.WebSocketServerLIB.Components.AnalogComponent)__sender__;
             try
             {
                 SplusExecutionContext __context__ = SplusSimplSharpDelegateThreadStartCode();
                 __context__.SourceCodeLine = 99;
                 // Events for indexes with no wired output are dropped here, so the panel can send
                 // any index from 1 to 4000 without faulting.
-                if ( Functions.TestForTrue  ( ( IsSignalDefined( ACTUATE[ ((ZENLETIX.WebSocketServerLIB.EventArguments.GenericEventArgs < ushort >) ARGS ).Index ] ))  ) ) 
+                if ( Functions.TestForTrue  ( ( IsSignalDefined( ACTUATE[ ARGS.Index ] ))  ) ) 
                     { 
                     __context__.SourceCodeLine = 100;
-                    // The payload is cast to ushort, so only 0 to 65535 reaches the output.
-                    ACTUATE [ ((ZENLETIX.WebSocketServerLIB.EventArguments.GenericEventArgs < ushort >) ARGS ).Index ]  .Value = (ushort) ( ((ZENLETIX.WebSocketServerLIB.EventArguments.GenericEventArgs < ushort >) ARGS ).Payload ) ; 
+                    ACTUATE [ ARGS.Index ]  .Value = ARGS.Payload ; 
                     } 
                 
                 
@@ -48,14 +46,14 @@ namespace UserModule_ZENLETIX_WS_PANEL_ANALOG
             {
                 
                 SplusExecutionContext __context__ = SplusThreadStartCode( __SignalEventArg__ ) ;
-                ushort __FN__ = (ushort) 0;
+                ushort Index = 0;
                 __context__.SourceCodeLine = 111;
                 // One handler serves all 4000 inputs, so the changed index is looked up here and
                 // passed on unchanged. The panel then sees feedback under the same 1-based index
                 // as the input.
-                __FN__ = Functions.GetLastModifiedArrayIndex( __SignalEventArg__ ) ; 
+                Index = Functions.GetLastModifiedArrayIndex( __SignalEventArg__ ) ; 
                 __context__.SourceCodeLine = 113;
-                ((ZENLETIX.WebSocketServerLIB.Components.Component < ushort >)COMPONENT) . SetFeedback ( (ushort)( __FN__ ) ,  (ushort)( FEEDBACK[ __FN__ ] .UshortValue ) ) ; 
+                COMPONENT . SetFeedback ( Index , FEEDBACK[ Index ] .UshortValue ) ; 
                 
                 
             }
@@ -79,7 +77,7 @@ namespace UserModule_ZENLETIX_WS_PANEL_ANALOG
                 finally { g_criticalSection.Leave(); } 
                 
                 __context__.SourceCodeLine = 127;
-                ((ZENLETIX.WebSocketServerLIB.Components.Component < ushort >)COMPONENT) . Configure ( (string)( PANEL_ID .ToString() ) , (ushort)( 0 ) , (ushort)( REMOTE  .Value ) ) ; 
+                COMPONENT . Configure ( PANEL_ID .ToString() , 0 , REMOTE  .Value ) ; 
                 
                 
             }

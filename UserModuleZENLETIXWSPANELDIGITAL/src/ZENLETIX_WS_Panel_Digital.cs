@@ -29,9 +29,6 @@ namespace UserModule_ZENLETIX_WS_PANEL_DIGITAL
         public void ONSIGNALCHANGE(object __sender__, ZENLETIX.WebSocketServerLIB.EventArguments.DigitalEventArgs ARGS)
         {
             
-            DigitalComponent __sender__cast = (DigitalComponent)__sender__;
-             
-            
             try
             {
             // This handler is called from the component's thread, not from an S+ input event, so
@@ -43,9 +40,7 @@ namespace UserModule_ZENLETIX_WS_PANEL_DIGITAL
             if ( Functions.TestForTrue  ( ( IsSignalDefined( PRESS[ ARGS.Index ] ))  ) ) 
                 {
                 __context__.SourceCodeLine = 99;
-                // The payload is cast to ushort for the digital output, so any nonzero value
-                // drives the output high.
-                PRESS[ ARGS.Index ] . Value = (ushort) ( ARGS.Payload ) ; 
+                PRESS[ ARGS.Index ] . Value = ARGS.Payload ; 
                 }
             
             
@@ -71,11 +66,11 @@ namespace UserModule_ZENLETIX_WS_PANEL_DIGITAL
                     __context__.SourceCodeLine = 110;
                     // The index comes from whichever of the 4000 inputs fired, so one handler
                     // serves all of them; it is 1-based, and SetFeedback gets it unchanged.
-                    Index = (ushort) ( Functions.GetLastModifiedArrayIndex( __eInf__ ) ) ; 
+                    Index = Functions.GetLastModifiedArrayIndex( __eInf__ ) ; 
                     __context__.SourceCodeLine = 112;
                     // A push reports state 1 to the component, and FEEDBACK_OnRelease_1 reports 0
                     // for the same index, so the server sees the level of each input.
-                    COMPONENT . SetFeedback ( (ushort)( Index ), (ushort)( 1 ) ) ; 
+                    COMPONENT . SetFeedback ( Index, 1 ) ; 
                     
                 
             }
@@ -104,9 +99,9 @@ namespace UserModule_ZENLETIX_WS_PANEL_DIGITAL
                 
                 
                 __context__.SourceCodeLine = 118;
-                Index = (ushort) ( Functions.GetLastModifiedArrayIndex( __eInf__ ) ) ; 
+                Index = Functions.GetLastModifiedArrayIndex( __eInf__ ) ; 
                 __context__.SourceCodeLine = 120;
-                COMPONENT . SetFeedback ( (ushort)( Index ), (ushort)( 0 ) ) ; 
+                COMPONENT . SetFeedback ( Index, 0 ) ; 
                 
             
         }
@@ -156,7 +151,7 @@ public override object FunctionMain (  object __obj__ )
             __context__.SourceCodeLine = 134;
             // The second argument is always 0; REMOTE is passed as a raw ushort and selects remote
             // panel mode.
-            COMPONENT . Configure ( ((PANEL_ID  .ToString()).ToString()), (ushort)( 0 ), (ushort)( REMOTE  .Value )) ; 
+            COMPONENT . Configure ( PANEL_ID  .ToString(), 0, REMOTE  .Value ) ; 
             
             
             

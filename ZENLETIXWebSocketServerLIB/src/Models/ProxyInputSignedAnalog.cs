@@ -25,14 +25,14 @@ namespace ZENLETIX.WebSocketServerLIB.Models
         public void UpdateSignal(ushort Signal, short Value)
         {
             // Needs the panel constructor, which creates all three nested levels.
-            System.Collections.IDictionary questions = this[Name];
-            System.Collections.IDictionary input = questions["Input"] as System.Collections.IDictionary;
-            System.Collections.IDictionary q1 = input["SignedAnalog"] as System.Collections.IDictionary;
+            System.Collections.IDictionary proxy = this[Name];
+            System.Collections.IDictionary direction = proxy["Input"] as System.Collections.IDictionary;
+            System.Collections.IDictionary signals = direction["SignedAnalog"] as System.Collections.IDictionary;
             // An existing index is overwritten; a new index is added.
-            if(q1.Contains(Signal))
-                q1[Signal] = Value;
+            if(signals.Contains(Signal))
+                signals[Signal] = Value;
             else
-                q1.Add(Signal, Value);
+                signals.Add(Signal, Value);
         }
 
         public Dictionary<ushort, short> GetSignals()

@@ -45,7 +45,7 @@ namespace ZENLETIX.WebSocketServerLIB.Models
             Add(Name, new Dictionary<string, Dictionary<string, Dictionary<ushort, ushort>>>());
             this[Name].Add("Output", new Dictionary<string, Dictionary<ushort, ushort>>());
 
-            ((IDictionary)this[Name]["Output"]).Add("Digital", new Dictionary<ushort, ushort>());
+            this[Name]["Output"].Add("Digital", new Dictionary<ushort, ushort>());
         }
 
         /// <summary>
@@ -57,16 +57,16 @@ namespace ZENLETIX.WebSocketServerLIB.Models
         {
             // This path assumes the parameterised constructor built the tree. With the
             // parameterless constructor Name is empty and the lookup throws.
-            IDictionary leg1 = this[Name] as IDictionary;
-            IDictionary leg2 = leg1["Output"] as IDictionary;
-            IDictionary leg3 = leg2["Digital"] as IDictionary;
+            IDictionary proxy = this[Name];
+            IDictionary direction = proxy["Output"] as IDictionary;
+            IDictionary signals = direction["Digital"] as IDictionary;
 
             // The value is updated in place or inserted, so writing the same signal again never
             // throws a duplicate-key error.
-            if (leg3.Contains(Signal))
-                leg3[Signal] = Value;
+            if (signals.Contains(Signal))
+                signals[Signal] = Value;
             else
-                ((IDictionary)leg3).Add(Signal, Value);
+                signals.Add(Signal, Value);
         }
 
         /// <summary>
@@ -81,10 +81,10 @@ namespace ZENLETIX.WebSocketServerLIB.Models
                 
             if (pair.Value != null && pair.Value.ContainsKey("Output"))
             {
-                var digitals = pair.Value["Output"];
-                if (digitals != null && digitals.ContainsKey("Digital"))
+                var outputs = pair.Value["Output"];
+                if (outputs != null && outputs.ContainsKey("Digital"))
                 {
-                    return digitals["Digital"];
+                    return outputs["Digital"];
                 }
             }
             // Returns null when the dictionary is empty or lacks the Output/Digital branch.

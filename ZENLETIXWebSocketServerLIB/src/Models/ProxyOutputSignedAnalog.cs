@@ -45,7 +45,7 @@ namespace ZENLETIX.WebSocketServerLIB.Models
             Add(Name, new Dictionary<string, Dictionary<string, Dictionary<ushort, short>>>());
             this[Name].Add("Output", new Dictionary<string, Dictionary<ushort, short>>());
 
-            ((IDictionary)this[Name]["Output"]).Add("SignedAnalog", new Dictionary<ushort, short>());
+            this[Name]["Output"].Add("SignedAnalog", new Dictionary<ushort, short>());
         }
 
         /// <summary>
@@ -57,16 +57,16 @@ namespace ZENLETIX.WebSocketServerLIB.Models
         {
             // This path assumes the parameterised constructor built the tree. With the
             // parameterless constructor Name is empty and the lookup throws.
-            IDictionary leg1 = this[Name] as IDictionary;
-            IDictionary leg2 = leg1["Output"] as IDictionary;
-            IDictionary leg3 = leg2["SignedAnalog"] as IDictionary;
+            IDictionary proxy = this[Name];
+            IDictionary direction = proxy["Output"] as IDictionary;
+            IDictionary signals = direction["SignedAnalog"] as IDictionary;
 
             // The value is updated in place or inserted, so writing the same signal again never
             // throws a duplicate-key error.
-            if (leg3.Contains(Signal))
-                leg3[Signal] = Value;
+            if (signals.Contains(Signal))
+                signals[Signal] = Value;
             else
-                ((IDictionary)leg3).Add(Signal, Value);
+                signals.Add(Signal, Value);
         }
 
         /// <summary>
@@ -81,10 +81,10 @@ namespace ZENLETIX.WebSocketServerLIB.Models
 
             if (pair.Value != null && pair.Value.ContainsKey("Output"))
             {
-                var analogs = pair.Value["Output"];
-                if (analogs != null && analogs.ContainsKey("SignedAnalog"))
+                var outputs = pair.Value["Output"];
+                if (outputs != null && outputs.ContainsKey("SignedAnalog"))
                 {
-                    return analogs["SignedAnalog"];
+                    return outputs["SignedAnalog"];
                 }
             }
             // Returns null when the dictionary is empty or lacks the Output/SignedAnalog branch.

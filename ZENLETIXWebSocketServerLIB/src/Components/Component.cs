@@ -43,15 +43,15 @@ namespace ZENLETIX.WebSocketServerLIB.Components
         /// </summary>
         protected virtual Dictionary<uint, T> MigrateSignals(ushort ObjectId)
         {
-            Dictionary<uint, T> keys = new Dictionary<uint, T>();
+            Dictionary<uint, T> migrated = new Dictionary<uint, T>();
             foreach (KeyValuePair<uint, T> kvp in FeedbackSignalState)
             {
                 ushort oldIndex = JoinUtil.GetIndex(kvp.Key);
                 uint newJoin = JoinUtil.BuildJoin(ObjectId, oldIndex);
-                if (keys.ContainsKey(newJoin)) keys[newJoin] = kvp.Value;
-                else keys.Add(newJoin, kvp.Value);
+                if (migrated.ContainsKey(newJoin)) migrated[newJoin] = kvp.Value;
+                else migrated.Add(newJoin, kvp.Value);
             }
-            return keys;
+            return migrated;
         }
 
         /// <summary>

@@ -63,12 +63,12 @@ namespace ZENLETIX.WebSocketServerLIB.Parsers
                 // a length of zero, it stops and waits for more data.
                 while (true)
                 {
-                    var headerLength = WebsocketUtil.DecodeLength(myBuffer.ToArray());
-                    if (myBuffer.Length() >= headerLength && headerLength != 0)
+                    var frameLength = WebsocketUtil.DecodeLength(myBuffer.ToArray());
+                    if (myBuffer.Length() >= frameLength && frameLength != 0)
                     {
                         // Copies the frame before it is removed from the buffer.
                         var frame = myBuffer.ToArray();
-                        myBuffer.Delete(0, (int)headerLength);
+                        myBuffer.Delete(0, (int)frameLength);
                         // The whole first byte is compared, so only frames that set the FIN bit
                         // and leave the reserved bits clear match these cases.
                         int opCode = frame[0];
@@ -94,7 +94,7 @@ namespace ZENLETIX.WebSocketServerLIB.Parsers
                                 {
                                     break;
                                 }
-                            // Text payloads are passed on as a string; other frame types are
+                            // Binary payloads are passed on as text; other frame types are
                             // ignored.
                             case (int)WebsocketUtil.FrameType.Binary:
                                 {

@@ -80,15 +80,15 @@ namespace ZENLETIX.WebSocketServerLIB.Senders
                 if (pendingMessages != null && pendingMessages.Count > 0)
                 {
                     // With 1200 queued messages, this call takes 500 and leaves 700.
-                    List<MessageBase> dmpList = pendingMessages.DequeueMax(MAX_MESSAGES_PER_SEND);
-                    string jsonString = JsonConvert.SerializeObject(dmpList);
+                    List<MessageBase> batch = pendingMessages.DequeueMax(MAX_MESSAGES_PER_SEND);
+                    string jsonString = JsonConvert.SerializeObject(batch);
                     byte[] msg = StringUtil.toByteArray(jsonString);
 
                     if (msg != null && msg.Length > 0)
                     {
                         sendState = true;
                         msg = WebsocketUtil.EncodeMsg((int)WebsocketUtil.FrameType.Binary, msg);
-                        listener.SendMessage(clientIndex, msg, (int)msg.Length);
+                        listener.SendMessage(clientIndex, msg, msg.Length);
                     }
                     else
                     {

@@ -17,9 +17,6 @@ namespace ZENLETIX.WebSocketServerLIB.Registration
         static IWSServerListener server = null;
         static Registrar()
         {
-            theLock = null;
-            components = null;
-            server = null;
             theLock = new CCriticalSection();
             components = new Dictionary<string, IComponent>();
         }

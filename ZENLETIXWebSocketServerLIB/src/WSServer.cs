@@ -168,8 +168,8 @@ namespace ZENLETIX.WebSocketServerLIB
 					}
 				}
 
-				// Runs even when no messages were collected, so the client receives an empty
-				// update.
+				// Runs even when no messages were collected; the sender sends nothing for an empty
+				// list.
 				server.UpdateAll(clientIndex, results);
 			}
 		}

@@ -156,11 +156,11 @@ namespace UserModule_ZENLETIX_WS_PANEL_ANALOG
         
             if ( obj == null )
                 { 
-                return (int) ( 1 ) ;
+                return 1 ;
                 } 
             else 
                 {
-                return (int) (0) ;
+                return 0 ;
                 }
             
             }

@@ -71,9 +71,9 @@ namespace ZENLETIX.WebSocketServerLIB.Parsers
                         myBuffer.Delete(0, (int)frameLength);
                         // The whole first byte is compared, so only frames that set the FIN bit
                         // and leave the reserved bits clear match these cases.
-                        int opCode = frame[0];
+                        int firstByte = frame[0];
                         byte[] payload = WebsocketUtil.DecodeMsg(frame);
-                        switch (opCode)
+                        switch (firstByte)
                         {
                             case (int)WebsocketUtil.FrameType.Close:
                                 {
